@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace MParserLibrary;
+
+public static class ExtensionSharedStream
+{
+    /// <summary>
+    /// Each element expands to zero or more outputs, and these are concatenated in order. The array
+    /// is rebuilt on every step, so the cost grows quadratically with the element count.
+    /// </summary>
+    public static T2[] Deflate<T, T2>(this T[] elements)
+        where T2 : IDeflate<T, T2>, new()
+    {
+        T2 t2 = new();
+
+        T2[] buffer = Array.Empty<T2>();
+
+        foreach (var e in elements)
+        {
+            buffer = buffer.Concat(t2.Deflate(e)).ToArray();
+        }
+        return buffer;
+    }
+
+    public static T2 Inflate<T, T2>(this T2[] elements)
+        where T2 : IInflate<T, T2>, new()
+    {
+        throw new NotImplementedException();
+    }
+    /// <summary>
+    /// Stops at the end of the source or when j reaches length. length is an end position in
+    /// buffer, not a count: with offset 2 and length 5, three items are copied.
+    /// </summary>
+    public static void CopyTo<T2>(this T2[] elements, int index, T2[] buffer, int offset, int length)
+    {
+        for (int i = index, j = offset; i < elements.Length && j < length; i++, j++)
+        {
+            buffer[j] = elements[i];
+        }
+    }
+
+    /// <summary>
+    /// Gives a new array without any element equal to suppress. An empty input gives an empty
+    /// array.
+    /// </summary>
+    public static T[] Trim<T>(this T[] elements, T suppress)
+    {
+        T[] buffer = Array.Empty<T>();
+        foreach (var element in elements)
+        {
+            if (EqualityComparer<T>.Default.Equals(element, suppress))
+            {
+                continue;
+            }
+
+            buffer = buffer.Append(element).ToArray();
+        }
+        return buffer;
+    }
+}
