@@ -92,7 +92,7 @@ namespace DorraBex
             BackColor = Color.Wheat;
             // The marker character takes this style so it can be drawn in its own colour.
             _insertionPointStyle = new Style();
-            _insertionPointStyle.ForeColor = Color.RebeccaPurple;
+            _insertionPointStyle.ForeColor = Color.FromArgb(102, 51, 153);
 
             // Le style du caractère par défaut
             _defaultStyle = new Style();

@@ -147,6 +147,13 @@ namespace MParserLibrary
             else
                 throw new NotImplementedException();
         }
+        /// <summary>
+        /// Un texte devient une chaîne constante, comme dans { "événement", "control" }.
+        /// </summary>
+        public static implicit operator ElixirDataType(string value)
+        {
+            return new ElixirStringType(value);
+        }
         #endregion
 
         #region Operators

@@ -49,7 +49,7 @@ namespace MParserLibrary
 
         public long RemainingRead {
             get{
-                Interlocked.Read(in _counter);
+                Interlocked.Read(ref _counter);
                 return _counter;
             }
         }
@@ -67,11 +67,11 @@ namespace MParserLibrary
         /// Reset can return a shorter window.
         /// </summary>
         protected void BlockingReadAtReset(ref int quantity){
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             if(_counter<quantity && _finishedWrite == false){
                 _eventWrite.WaitOne();
             }
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             if(_counter<quantity) quantity = (int)_counter ;    
             if(IsCanceled) throw new OperationCanceledException();
         }
@@ -80,12 +80,12 @@ namespace MParserLibrary
         /// the remainder, throwing at end of data or on cancellation.
         /// </summary>
         protected bool BlockingRead(int move,ref int quantity){
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             if(_counter<move+quantity && _finishedWrite == false)
             {
                 return true;
             }else{
-                Interlocked.Read(in _counter);
+                Interlocked.Read(ref _counter);
                 // Example: 4 unread, move 1, quantity 8 gives quantity 3.
                 if(_counter<move+quantity) quantity = (int)_counter - move;
                 if(quantity == 0) throw new EndOfStreamException();
@@ -234,7 +234,7 @@ namespace MParserLibrary
         public bool WaitUntilRead(long countRead , int? timeout = null)
         {
             if(IsCanceled) throw new OperationCanceledException();
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             var aux = _counter;
             // When fewer characters are unread than asked, the target becomes the difference
             // between them.
@@ -243,7 +243,7 @@ namespace MParserLibrary
             // Loops until enough characters are consumed; with a timeout each wait can end early
             // but the loop continues.
             while(countRead > 0){
-                Interlocked.Read(in _counter);
+                Interlocked.Read(ref _counter);
                 countRead -= (aux-_counter);
 
                 if(countRead > 0){

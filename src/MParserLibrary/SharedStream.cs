@@ -52,7 +52,7 @@ namespace MParserLibrary
 
         public long RemainingRead {
             get{
-                Interlocked.Read(in _counter);
+                Interlocked.Read(ref _counter);
                 return _counter;
             }
         }
@@ -64,7 +64,7 @@ namespace MParserLibrary
         /// then clamps the quantity to what is available.
         /// </summary>
         protected void BlockingReadAtReset(ref int quantity){
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             if(_counter<quantity && _finishedWrite == false){
                 int auxCountCallsToWrite = Interlocked.Add(ref _countCallsToWrite,-1);
                 if(auxCountCallsToWrite<=0)
@@ -72,7 +72,7 @@ namespace MParserLibrary
                     _eventWrite.WaitOne();
                 }
             }
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             if(_counter<quantity) quantity = (int)_counter ;    
             if(IsCanceled) throw new OperationCanceledException();
         }
@@ -81,12 +81,12 @@ namespace MParserLibrary
         /// to what remains and throws at end of data.
         /// </summary>
         protected bool BlockingRead(int move,ref int quantity){
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             if(_counter<move+quantity && _finishedWrite == false)
             {
                 return true;
             }else{
-                Interlocked.Read(in _counter);
+                Interlocked.Read(ref _counter);
                 // Example: 5 unread, move 2, quantity 10 gives quantity 3.
                 if(_counter<move+quantity) quantity = (int)_counter - move ;
                 if(quantity == 0) throw new EndOfStreamException();
@@ -231,12 +231,12 @@ namespace MParserLibrary
         public bool WaitUntilRead(long countRead , int? timeout = null)
         {
             if(IsCanceled) throw new OperationCanceledException();
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             var aux = _counter;
             // When fewer items are unread than asked, the target becomes the difference between
             // them.
             countRead = aux<countRead ? countRead-aux : countRead;
-            Interlocked.Read(in _counter);
+            Interlocked.Read(ref _counter);
             countRead -= (aux-_counter);
 
             if(countRead > 0){

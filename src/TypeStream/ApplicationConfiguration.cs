@@ -18,6 +18,8 @@ static class ApplicationConfiguration
         Application.SetCompatibleTextRenderingDefault(false);
 
         //Set high DPI settings
+#if NET
         Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
     }
 }
