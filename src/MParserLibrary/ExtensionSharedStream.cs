@@ -24,18 +24,28 @@ public static class ExtensionSharedStream
         return buffer;
     }
 
+    /// <summary>
+    /// Counterpart of Deflate: the elements are folded, in order, into one T2 that starts from a
+    /// new T2.
+    /// </summary>
     public static T2 Inflate<T, T2>(this T2[] elements)
         where T2 : IInflate<T, T2>, new()
     {
-        throw new NotImplementedException();
+        T2 t2 = new();
+
+        foreach (var e in elements)
+        {
+            t2 = t2.Inflate(e);
+        }
+        return t2;
     }
     /// <summary>
-    /// Stops at the end of the source or when j reaches length. length is an end position in
-    /// buffer, not a count: with offset 2 and length 5, three items are copied.
+    /// Copies length items, or fewer at the end of the source, into buffer from offset: with
+    /// offset 2 and length 5, buffer[2] to buffer[6] are written.
     /// </summary>
     public static void CopyTo<T2>(this T2[] elements, int index, T2[] buffer, int offset, int length)
     {
-        for (int i = index, j = offset; i < elements.Length && j < length; i++, j++)
+        for (int i = index, j = offset; i < elements.Length && j < offset + length; i++, j++)
         {
             buffer[j] = elements[i];
         }

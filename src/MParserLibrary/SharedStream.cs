@@ -136,6 +136,8 @@ namespace MParserLibrary
                 Interlocked.Add(ref _counter, -move);
                 _tuple = ConstructCurrentTuple(quantity);
                 VerifyIfEmpty(move,quantity,_tuple);
+                // Signals WaitUntilRead that items were consumed.
+                _eventRead.Set();
             }
 
             void ReadInCriticalSection(){

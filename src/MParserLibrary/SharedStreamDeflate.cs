@@ -47,7 +47,7 @@ namespace MParserLibrary
         {
             // Unlike the inflating stream, this waits with no timeout, so a reader blocked here
             // returns only after a Write or Close sets the event.
-            while(!(_reader<_writer)){
+            while(!(_reader<_writer) && !_isClosed){
                 _event.WaitOne();
             }
             Monitor.Enter(this);
@@ -65,10 +65,11 @@ namespace MParserLibrary
             _tuple = Tuple.Create(_reader,array.Deflate<T,T2>());
             Monitor.Exit(this);
             // An empty deflated result retries unless the stream is closed, which ends reading
-            // with EndOfStreamException.
+            // with EndOfStreamException: a window past the writer is read again once written, and
+            // written elements that deflate to nothing are passed by moving forward again.
             if(_tuple.Item2.Length == 0){
                 if(_isClosed) throw new EndOfStreamException();
-                Read(d);
+                Read(_reader<_writer ? d : 0);
             }
         }
         public void Reset(int quantity=1)
@@ -82,8 +83,9 @@ namespace MParserLibrary
             // Items whose MaximumLength is zero are ignored and do not wake the reader.
             if(s.MaximumLength > 0) {
                 _event.Set();
+                // The size is checked under the lock, since a read may compact the buffer meanwhile.
+                Monitor.Enter(this);
                 if(_writer+s.MaximumLength > _buffer.Length){
-                    Monitor.Enter(this);
                     // Example: a 16 slot buffer receiving 40 elements grows to 56, while 4
                     // elements would grow it to 32.
                     T[] newArray = new T[Math.Max(2*_buffer.Length,_buffer.Length+s.MaximumLength)];
@@ -93,7 +95,6 @@ namespace MParserLibrary
                     _writer+=s.MaximumLength;
                     Monitor.Exit(this);
                 }else{
-                    Monitor.Enter(this);
                     s.CopyTo(0,_buffer,_writer,s.MaximumLength);
                     _writer+=s.MaximumLength;
                     Monitor.Exit(this);

@@ -46,7 +46,7 @@ namespace MParserLibrary
             // reaches it; once writing is finished and nothing is unread, this throws.
             while(!(_reader<_writer)){
                 _event.WaitOne(400);
-                if(_finishedWrite) throw new EndOfStreamException();
+                if(_finishedWrite && !(_reader<_writer)) throw new EndOfStreamException();
             }
             Monitor.Enter(this);
             // Compaction: when the array has grown past the initial size beyond the reader, unread
@@ -64,11 +64,12 @@ namespace MParserLibrary
             var array = _buffer.Skip(_reader).Take(_maxRead).ToArray();
             _tuple = Tuple.Create(_reader,array.Inflate<T,T2>());
             Monitor.Exit(this);
-            // An empty inflated window means nothing useful was read yet, so this retries by
-            // moving forward again unless writing is finished.
+            // An empty inflated window means nothing useful was read yet: unless writing is
+            // finished, a window past the writer is read again once written, and written items
+            // that inflate to nothing are passed by moving forward again.
             if(_tuple.Item2.MaximumLength == 0){
                 if(_finishedWrite) throw new EndOfStreamException();
-                Read(d);
+                Read(_reader<_writer ? d : 0);
             }
         }
         public void Reset(int d=1)
@@ -81,8 +82,9 @@ namespace MParserLibrary
         {
             if(s.Length > 0){
                 _event.Set();
+                // The size is checked under the lock, since a read may compact the buffer meanwhile.
+                Monitor.Enter(this);
                 if(_writer+s.Length > _buffer.Length){
-                    Monitor.Enter(this);
                     // Growth at least doubles the array, and always leaves room for the whole
                     // incoming chunk.
                     T2[] newArray = new T2[Math.Max(2*_buffer.Length,_buffer.Length+s.Length)];
@@ -92,7 +94,6 @@ namespace MParserLibrary
                     _writer+=s.Length;
                     Monitor.Exit(this);
                 }else{
-                    Monitor.Enter(this);
                     s.CopyTo(0,_buffer,_writer,s.Length);
                     _writer+=s.Length;
                     Monitor.Exit(this);

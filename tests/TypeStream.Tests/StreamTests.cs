@@ -1,0 +1,119 @@
+using MParserLibrary;
+using Xunit;
+
+namespace TypeStream.Tests;
+
+public class StreamTests
+{
+    /// <summary>
+    /// Un mot, du côté de l'appelant de la bibliothèque : ses caractères sont écrits dans le flux,
+    /// et chaque caractère relu redevient un mot.
+    /// </summary>
+    class Word : ILength, ICopyTo<char>, IDeflate<char, Word>, IInflate<char, Word>
+    {
+        public string Text = "";
+        public int MaximumLength => Text.Length;
+        public void CopyTo(int index, char[] elements, int offset, int length) => Text.CopyTo(index, elements, offset, length);
+        public Word[] Deflate(char element) => element == '\0' ? new Word[0] : new[] { new Word { Text = element.ToString() } };
+        public Word Inflate(Word element) => new Word { Text = Text + element?.Text };
+    }
+
+    /// <summary>Lit jusqu'à EndOfStreamException, en avançant de move après chaque lecture.</summary>
+    static List<T> ReadToEnd<T>(IReadable<T> stream, int move = 1)
+    {
+        var read = new List<T>();
+        try
+        {
+            stream.Reset(1);
+            while (true)
+            {
+                read.Add(stream.Current);
+                stream.MoveForward(move);
+            }
+        }
+        catch (EndOfStreamException)
+        {
+        }
+        return read;
+    }
+
+    [Fact]
+    public void SharedStreamOfItemsGivesThemBackInOrderPastItsBufferAndWakesWaitUntilRead()
+    {
+        var stream = new SharedStream<int>(4, 1);
+        var producer = Task.Run(() =>
+        {
+            for (int i = 1; i <= 50; i++) stream.Write(i);
+            stream.FinalizeWrite();
+            stream.WaitUntilRead(1);
+        });
+        var read = ReadToEnd(stream).Select(t => t.Item2.Single()).ToList();
+        Assert.Equal(Enumerable.Range(1, 50), read);
+        Assert.True(producer.Wait(5000));
+    }
+
+    [Fact]
+    public void SharedStreamOfItemsThrowsOnTheReadAfterCancel()
+    {
+        var stream = new SharedStream<int>(4, 1);
+        stream.Write(1);
+        stream.Reset(1);
+        stream.Cancel();
+        Assert.Throws<OperationCanceledException>(() => stream.MoveForward());
+    }
+
+    [Fact]
+    public void SharedStreamOfCharactersGivesTheLineAndColumnOfEachWindow()
+    {
+        var stream = new SharedStream(4, 2);
+        var producer = Task.Run(() =>
+        {
+            stream.Write("ab\ncd");
+            stream.Write("\nef");
+            stream.FinalizeWrite();
+        });
+        stream.Reset(2);
+        var read = new List<Tuple<long, long, string>> { stream.Current };
+        foreach (var move in new[] { 1, 1, 1, 3, 1 })
+        {
+            stream.MoveForward(move);
+            read.Add(stream.Current);
+        }
+        Assert.Throws<EndOfStreamException>(() => stream.MoveForward());
+        Assert.Equal(new[] { (0L, 0L, "ab"), (0, 1, "b\n"), (0, 2, "\nc"), (1, 0, "cd"), (2, 0, "ef"), (2, 1, "f") },
+            read.Select(t => (t.Item1, t.Item2, t.Item3)));
+        Assert.True(producer.Wait(5000));
+    }
+
+    [Fact]
+    public void SharedStreamDeflateGivesBackTheWrittenItemsWhenTheReaderWaitsForTheWriter()
+    {
+        var stream = new SharedStreamDeflate<char, Word>(4, 1);
+        var producer = Task.Run(() =>
+        {
+            stream.Write(new Word { Text = "abc" });
+            Thread.Sleep(200);
+            stream.Write(new Word { Text = "de" });
+            Thread.Sleep(200);
+            stream.Close();
+        });
+        var reader = Task.Run(() => ReadToEnd(stream));
+        Assert.True(reader.Wait(5000));
+        Assert.Equal("abcde", string.Concat(reader.Result.SelectMany(t => t.Item2).Select(w => w.Text)));
+    }
+
+    [Fact]
+    public void SharedStreamInflateGivesBackTheWrittenChunksWhenTheReaderWaitsForTheWriter()
+    {
+        var stream = new SharedStreamInflate<char, Word>(4, 2);
+        var producer = Task.Run(() =>
+        {
+            stream.Write(new[] { new Word { Text = "a" }, new Word { Text = "b" } });
+            Thread.Sleep(200);
+            stream.Write("cde".Select(c => new Word { Text = c.ToString() }).ToArray());
+            stream.FinalizeWrite();
+        });
+        var read = ReadToEnd(stream, 2).Select(t => t.Item2.Text);
+        Assert.Equal(new[] { "ab", "cd", "e" }, read);
+    }
+}
