@@ -88,7 +88,8 @@ namespace MParserLibrary
         }
         public static implicit operator Dictionary<string, ElixirDataType>(ElixirDecimalType data)
         {
-            throw new NotImplementedException();
+            // Same result as the base cast: {"number": value}.
+            return (Dictionary<string, ElixirDataType>)(ElixirDataType)data;
         }
     }
 }
