@@ -551,10 +551,13 @@ namespace DorraBex
             {
                 // X restarts for each line; Y carries over from the previous SearchInLine call.
                 position = new PointF(0, position.Y);
-                // The offset is computed on text that still contains the marker.
+                // The offset is computed on the text as drawn, marker included; on the marker's
+                // line, an offset past the marker is one less once the marker is removed.
                 var offset = SearchInLine(_lines[i], ref position, e);
                 if (offset != -1)
                 {
+                    if (i == _caretLine && offset > _caretOffset)
+                        offset--;
                     // le point d'insertion est supprimé
                     SuppressInsertionPoint();
                     
@@ -589,6 +592,8 @@ namespace DorraBex
                     
                     UpdateSize();
 
+                    // redessiner le point d'insertion à sa nouvelle place
+                    Invalidate();
                     Focus();
                     return;
                 }    
@@ -607,6 +612,8 @@ namespace DorraBex
                 PointF position = new PointF(0, 0);
                 for (var i = 0; i < _lines.Length; i++)
                 {
+                    // comme pour le clic, X repart de 0 à chaque ligne
+                    position = new PointF(0, position.Y);
                     var offset = SearchInLine(_lines[i], ref position, e);
                     if (offset != -1)
                     {
@@ -670,8 +677,8 @@ namespace DorraBex
                             // compter la nouvelle taille de la ligne courante
                             ComputeNewSize();
 
-                            // mettre à jour les images correspondante des lignes
-                            CacheImageLine(_caretLine + 1);
+                            // mettre à jour les images des lignes, dont les suivantes ont changé d'indice
+                            CacheImageForAll();
                             RemoveCacheImageLine(_caretLine);
 
                             // mise à jour des positions et leur pile
@@ -710,8 +717,8 @@ namespace DorraBex
                 _caretOffset = 0;
                 // The caret moves to the new second half of the split line.
                 _caretLine++;
-                // mettre à jour les images correspondantes des lignes
-                CacheImageLine(_caretLine - 1);
+                // mettre à jour les images des lignes, dont les suivantes ont changé d'indice
+                CacheImageForAll();
                 RemoveCacheImageLine(_caretLine);
 
                 // mise à jour des positions et leur pile
@@ -1000,6 +1007,12 @@ namespace DorraBex
                         e.IsInputKey = true;
                     }
                 } // end else
+                // Au bord du texte, la flèche donne le focus à la zone voisine du conteneur, comme
+                // le fait Windows ; sous Mono, elle irait aussi aux barres de défilement.
+                if (!e.IsInputKey && Parent != null && (e.KeyCode == Keys.Left || e.KeyCode == Keys.Right || e.KeyCode == Keys.Up || e.KeyCode == Keys.Down))
+                {
+                    e.IsInputKey = Parent.SelectNextControl(this, e.KeyCode == Keys.Right || e.KeyCode == Keys.Down, false, false, true);
+                }
                 System.Diagnostics.Debug.WriteLine("Invalidate in OnPreviewKeyDown : " + e.IsInputKey.ToString());
                 Invalidate();
             } // end if

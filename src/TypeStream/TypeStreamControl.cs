@@ -184,7 +184,11 @@ namespace TypeStream
         {
             Debug.WriteLine("Inner control size changed : " + vellarixControl.Width.ToString() + "x" + vellarixControl.Height.ToString());
 
-            UsingScrollBars.WhenTheInnerControlSizeChanged(this, vellarixControl, hScrollBar1, vScrollBar1, _positionX, _positionY, vellarixControl.Padding);
+            Action whenTheInnerControlSizeChanged = () => UsingScrollBars.WhenTheInnerControlSizeChanged(this, vellarixControl, hScrollBar1, vScrollBar1, _positionX, _positionY, vellarixControl.Padding);
+
+            // Mono puts back a position set while the inner control is being resized, so once the
+            // window exists the bars and the offset are set after the resize.
+            if (IsHandleCreated) BeginInvoke(whenTheInnerControlSizeChanged); else whenTheInnerControlSizeChanged();
 
             // to force the update
             Update();

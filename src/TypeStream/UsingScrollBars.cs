@@ -266,7 +266,8 @@ namespace TypeStream
 
         /// <summary>
         /// A bar is enabled only when the inner size is at least the panel area, and its value is
-        /// rederived from the current Left or Top so the scroll offset is kept.
+        /// rederived from the current Left or Top so the scroll offset is kept, up to the furthest
+        /// offset; a disabled bar returns its axis to the origin.
         /// </summary>
         public static void WhenTheInnerControlSizeChanged(Control panel, Control innerControl, HScrollBar hScrollBar, VScrollBar vScrollBar, int positionX, int positionY, Padding? innerControlPadding = default)
         {
@@ -291,11 +292,21 @@ namespace TypeStream
                 hScrollBar.SmallChange = 100;
 
                 hScrollBar.Enabled = false;
+
+                // As on a panel resize, content that fits goes back to the origin.
+                hScrollBar.Value = 0;
+                innerControl.Left = 0;
             }
 
             if (hScrollBar.Enabled)
             {
                 Debug.WriteLine("HScrollBar Value : " + hScrollBar.Value.ToString());
+
+                // The kept offset goes no further than the furthest one the bar can show.
+                innerControl.Left = -Math.Min(
+                    -innerControl.Left,
+                    GetInnerControlEffectiveSize(innerControl, panel, vScrollBar, hScrollBar).Width -
+                    GetPanelContentEffectiveSize(panel, vScrollBar, hScrollBar).Width);
 
                 // -Left is the current offset; e.g. Left -250, panel 500, inner 1000, LargeChange
                 // 20 gives 40.
@@ -326,11 +337,19 @@ namespace TypeStream
                 vScrollBar.SmallChange = 100;
 
                 vScrollBar.Enabled = false;
+
+                vScrollBar.Value = 0;
+                innerControl.Top = 0;
             }
 
             if (vScrollBar.Enabled)
             {
                 Debug.WriteLine("VScrollBar Value : " + vScrollBar.Value.ToString());
+
+                innerControl.Top = -Math.Min(
+                    -innerControl.Top,
+                    GetInnerControlEffectiveSize(innerControl, panel, vScrollBar, hScrollBar).Height -
+                    GetPanelContentEffectiveSize(panel, vScrollBar, hScrollBar).Height);
 
                 vScrollBar.Value =
                     UsingScrollBarsConverter.ConvertToValue(

@@ -19,7 +19,7 @@ static class Window
     {
         var form = new Form1();
         form.Show();
-        Pump(() => Boxes(form).Count == 2);
+        Pump(() => Boxes(form).Count == 2 && Offset(Boxes(form)[0]) != null);
         return form;
     }
 
@@ -29,6 +29,35 @@ static class Window
         var end = DateTime.Now.AddSeconds(10);
         do Application.DoEvents(); while (!until() && DateTime.Now < end);
         Assert.True(until());
+    }
+
+    /// <summary>Une touche comme la boucle de messages la passe : PreviewKeyDown, puis les touches de dialogue.</summary>
+    public static void Key(Control box, Keys key)
+    {
+        var message = Message.Create(box.Handle, 0x0100, (IntPtr)key, IntPtr.Zero);
+        box.PreProcessControlMessage(ref message);
+        Application.DoEvents();
+    }
+
+    public static void Type(Control box, string text)
+    {
+        foreach (var c in text) Call(box, "OnKeyPress", new KeyPressEventArgs(c));
+    }
+
+    /// <summary>Le point du caractère index de la ligne, au milieu de sa première rangée.</summary>
+    public static MouseEventArgs At(TextControl box, int line, int index)
+    {
+        var font = Get<CharacterFontBuilder>(box, "_fontSizeBuilder");
+        var x = Lines(box)[line].Take(index).Sum(c => font.CalculateSize(c.ToString()).size.Width) + 2;
+        var y = Get<SizeF[]>(box, "_lengths").Take(line).Sum(l => l.Height) + Get<Font>(box, "_font").GetHeight() / 2;
+        return new MouseEventArgs(MouseButtons.Left, 1, (int)x, (int)y, 0);
+    }
+
+    /// <summary>Tient la touche Ctrl du vrai clavier (xdotool), que Keyboard.CtrlKeyDown lit.</summary>
+    public static void Ctrl(bool down)
+    {
+        System.Diagnostics.Process.Start("xdotool", (down ? "keydown" : "keyup") + " ctrl").WaitForExit();
+        Pump(() => (Control.ModifierKeys == Keys.Control) == down);
     }
 
     public static T Find<T>(Control parent) where T : Control
