@@ -93,6 +93,7 @@ public partial class LinesControl : UserControl
                 _countControls++;
                 Controls.Add(control);
                 control.Index = Controls.Count - 1;
+                control.SizeChanged += TextSizeGrowMethod;
                 if (_maxHeight < control.Height)
                     _maxHeight = control.Height;
                 _position = new(_position.X + control.Width, _position.Y);
@@ -182,18 +183,22 @@ public partial class LinesControl : UserControl
                 // the end of its row.
                 if (Controls[i].Top > child.Top)
                     break;
-                else if (child.Left + child.Width > Controls[i].Left)
+                else
                 {
-                    Controls[i].Left = child.Left + child.Width;
+                    // child ends as the last box of the row, so child.Index + 1 starts the next row.
+                    if (child.Left + child.Width > Controls[i].Left)
+                        Controls[i].Left = child.Left + child.Width;
                     child = (TextControl)Controls[i];
                 }
             }
-            // Reads Controls[child.Index + 1], which throws when child is the last control.
-            if (control.Top + control.Height > Controls[child.Index + 1].Top)
+            if (child.Index + 1 < Controls.Count && control.Top + control.Height > Controls[child.Index + 1].Top)
             {
+                // The following rows all move down by the same amount, so each keeps its boxes
+                // side by side.
+                var shift = control.Top + control.Height - Controls[child.Index + 1].Top;
                 for (int i = child.Index + 1; i < Controls.Count; i++)
                 {
-                    Controls[i].Top = control.Top + control.Height;
+                    Controls[i].Top += shift;
                     control = (TextControl)Controls[i];
                 }
             }

@@ -275,10 +275,11 @@ namespace DorraBex
         /// <param name="y">La coordonnée en ordonnée</param>
         protected void PushPosition(float x, float y)
         {
-            // The parent is assumed to be a VellarixControl whenever one is set.
+            // The parent is a VellarixControl or a LinesControl, which both keep the positions
+            // stack that their scroll handler pops.
             if (Parent != null)
             {
-                (Parent as VellarixControl)!.PositionsStack.Push(new PointF(x, y));
+                ((Parent as VellarixControl)?.PositionsStack ?? (Parent as LinesControl)!.PositionsStack).Push(new PointF(x, y));
             }
         }
         /// <summary>
