@@ -148,7 +148,7 @@ namespace MParserLibrary
                 throw new NotImplementedException();
         }
         /// <summary>
-        /// Un texte devient une chaîne constante, comme dans { "événement", "control" }.
+        /// A text becomes a constant string, as in { "événement", "control" }.
         /// </summary>
         public static implicit operator ElixirDataType(string value)
         {

@@ -1,7 +1,7 @@
 namespace MParserLibrary;
 
 /// <summary>
-/// Copie length éléments, à partir de index, dans elements à partir de offset.
+/// Copies length elements, from index, into elements from offset.
 /// </summary>
 public interface ICopyTo<T>
 {

@@ -1,7 +1,7 @@
 namespace MParserLibrary;
 
 /// <summary>
-/// Transforme un élément de T en zéro ou plusieurs objets de T2.
+/// Turns one element of T into zero or more items of T2.
 /// </summary>
 public interface IDeflate<T, T2>
 {

@@ -1,7 +1,7 @@
 namespace MParserLibrary;
 
 /// <summary>
-/// Ajoute un objet de T2 à celui-ci et donne le résultat ; T est le type de ses éléments.
+/// Adds an item of T2 to this one and gives the result; T is the type of its elements.
 /// </summary>
 public interface IInflate<T, T2>
 {

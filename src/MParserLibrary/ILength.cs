@@ -1,7 +1,7 @@
 namespace MParserLibrary;
 
 /// <summary>
-/// Nombre d'éléments que porte un objet écrit dans un flux.
+/// Number of elements that an item written to a stream carries.
 /// </summary>
 public interface ILength
 {

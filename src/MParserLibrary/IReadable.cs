@@ -1,8 +1,8 @@
 namespace MParserLibrary;
 
 /// <summary>
-/// Flux lu par fenêtres : Current est la fenêtre lue, MoveForward avance de move éléments et
-/// Reset revient au début.
+/// A stream read by windows: Current is the window read, MoveForward moves on by move items and
+/// Reset goes back to the start.
 /// </summary>
 public interface IReadable<T>
 {
