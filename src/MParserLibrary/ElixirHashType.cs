@@ -46,7 +46,7 @@ namespace MParserLibrary
         /// </summary>
         public override void Add(ElixirDataType other)
         {
-            if (_value.ContainsKey((_value.Keys.Count - 1).ToString()))
+            if (_value.ContainsKey(_value.Keys.Count.ToString()))
             {
                 _value[_value.Keys.Count.ToString()] = other;
             }

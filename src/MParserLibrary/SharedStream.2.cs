@@ -175,6 +175,7 @@ namespace MParserLibrary
                         // The flag is released before waiting for text so the writer can enter.
                         if(isBlocking == true){
                             _eventWrite.WaitOne();
+                            if(IsCanceled) throw new OperationCanceledException();
                             ReadInCriticalSection();
                         }
                     }
@@ -245,6 +246,7 @@ namespace MParserLibrary
             while(countRead > 0){
                 Interlocked.Read(ref _counter);
                 countRead -= (aux-_counter);
+                aux = _counter;
 
                 if(countRead > 0){
                     if(timeout == null) _eventRead.WaitOne(); else _eventRead.WaitOne(timeout.Value);

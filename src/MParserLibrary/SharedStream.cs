@@ -238,23 +238,31 @@ namespace MParserLibrary
             // When fewer items are unread than asked, the target becomes the difference between
             // them.
             countRead = aux<countRead ? countRead-aux : countRead;
-            Interlocked.Read(ref _counter);
-            countRead -= (aux-_counter);
+            var start = Environment.TickCount;
 
-            if(countRead > 0){
-                if(timeout == null) _eventRead.WaitOne(); else _eventRead.WaitOne(timeout.Value);
+            // Loops until enough items are consumed; with a timeout it returns false once the time
+            // runs out first.
+            while(countRead > 0){
+                Interlocked.Read(ref _counter);
+                countRead -= (aux-_counter);
+                aux = _counter;
+
+                if(countRead > 0){
+                    if(timeout == null) _eventRead.WaitOne();
+                    else if(!_eventRead.WaitOne(Math.Max(0,timeout.Value-(Environment.TickCount-start)))) return false;
+                }
             }
-            return countRead == 0;
+            return true;
         }
 
         /// <summary>
-        /// The writer event is set first so a blocked reader wakes and sees the cancellation on its
-        /// next check.
+        /// The cancellation is set before the writer event, so a blocked reader that wakes sees it
+        /// on its next check.
         /// </summary>
         public void Cancel()
         {
-            _eventWrite.Set();
             _cancel = new CancellationToken(true);
+            _eventWrite.Set();
         }
     }
 }

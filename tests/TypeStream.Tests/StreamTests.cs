@@ -63,6 +63,66 @@ public class StreamTests
     }
 
     [Fact]
+    public void SharedStreamOfItemsCancelStopsAReaderWaitingInReset()
+    {
+        for (int i = 0; i < 20; i++)
+        {
+            var stream = new SharedStream<int>(4, 1);
+            var reader = Task.Run(() => stream.Reset(1));
+            Thread.Sleep(20);
+            stream.Cancel();
+            Assert.IsType<OperationCanceledException>(Assert.Throws<AggregateException>(() => reader.Wait(5000)).InnerException);
+        }
+    }
+
+    [Fact]
+    public void SharedStreamOfItemsWaitUntilReadWaitsForTheCountItIsGiven()
+    {
+        var stream = new SharedStream<int>(4, 1);
+        for (int i = 1; i <= 10; i++) stream.Write(i);
+        stream.FinalizeWrite();
+        stream.Reset(1);
+        Assert.False(stream.WaitUntilRead(2, 200));
+        var waiter = Task.Run(() => stream.WaitUntilRead(2));
+        Thread.Sleep(150);
+        stream.MoveForward(1, 1);
+        Thread.Sleep(150);
+        Assert.False(waiter.IsCompleted);
+        stream.MoveForward(1, 1);
+        Assert.True(waiter.Wait(5000));
+        Assert.True(waiter.Result);
+    }
+
+    [Fact]
+    public void SharedStreamOfCharactersCancelStopsAReaderWaitingInMoveForward()
+    {
+        var stream = new SharedStream(4, 1);
+        stream.Write("ab");
+        stream.Reset(1);
+        var reader = Task.Run(() => stream.MoveForward(1, 3));
+        Thread.Sleep(100);
+        stream.Cancel();
+        Assert.IsType<OperationCanceledException>(Assert.Throws<AggregateException>(() => reader.Wait(3000)).InnerException);
+    }
+
+    [Fact]
+    public void SharedStreamOfCharactersWaitUntilReadWaitsForTheCountItIsGiven()
+    {
+        var stream = new SharedStream(4, 1);
+        stream.Write("abcdefghij");
+        stream.FinalizeWrite();
+        stream.Reset(1);
+        var waiter = Task.Run(() => stream.WaitUntilRead(6));
+        for (int i = 0; i < 6; i++)
+        {
+            Thread.Sleep(100);
+            Assert.False(waiter.IsCompleted);
+            stream.MoveForward(1, 1);
+        }
+        Assert.True(waiter.Wait(5000));
+    }
+
+    [Fact]
     public void SharedStreamOfCharactersGivesTheLineAndColumnOfEachWindow()
     {
         var stream = new SharedStream(4, 2);

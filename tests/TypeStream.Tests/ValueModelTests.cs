@@ -98,6 +98,15 @@ public class ValueModelTests
     }
 
     [Fact]
+    public void AddToAHashOverwritesTheKeyEqualToItsCount()
+    {
+        var hash = H(("a", N(1)), ("2", N(2)));
+        hash.Add(N(3));
+        Assert.Equal(new[] { "a", "2" }, ((Dictionary<string, ElixirDataType>)hash).Keys);
+        Assert.Equal(3d, (double)hash["2"]);
+    }
+
+    [Fact]
     public void ToStringOfAHashIsIndentedJson()
     {
         var hash = H(("l", L(N(1), S("a"))), ("n", N(2)), ("s", S("x")), ("b", B(true)));
