@@ -770,7 +770,9 @@ namespace DorraBex
         protected override void OnGotFocus(EventArgs e)
         {
             base.OnGotFocus(e);
-            if (_caretOffset != null)
+            // A mouse press leaves the marker to OnMouseDown, which resolves it on the text as the
+            // user saw it.
+            if (_caretOffset != null || MouseButtons != MouseButtons.None)
             {
                 // il y a déjà un caret visible
                 return;
@@ -779,7 +781,7 @@ namespace DorraBex
             {
                 System.Diagnostics.Debug.WriteLine("Previous key = " + _lastPressedKey.ToString());
                 // Entering by Left or Up puts the caret after the last character of the last line;
-                // any other key or a click puts it before the first character of the first line.
+                // any other key puts it before the first character of the first line.
                 // LastPressedKey is set in OnPreviewKeyDown, and the container can also set it.
                 if (_lastPressedKey == Keys.Left || _lastPressedKey == Keys.Up)
                 {

@@ -36,6 +36,26 @@ public class GridTests
     }
 
     [Fact]
+    public void ARealClickInABoxWithoutMarkerPutsItAtTheClickedCharacterOfALowerLine()
+    {
+        using var form = Open();
+        var (first, second) = (Boxes(form)[0], Boxes(form)[1]);
+        // A first line of 30 characters, which wraps once a marker is added to it.
+        second.Focus();
+        Pump(() => Offset(second) == 0);
+        Type(second, new string('x', 30) + "\r");
+        first.Focus();
+        Pump(() => Offset(second) == null);
+
+        // The press goes through the display, which focuses the box before OnMouseDown; the
+        // pointer then goes back over the window, where the keys of the other tests go.
+        var at = second.PointToScreen(new Point(At(second, 1, 3).X, At(second, 1, 3).Y));
+        System.Diagnostics.Process.Start("xdotool", $"mousemove {at.X} {at.Y} click 1 mousemove restore").WaitForExit();
+        Pump(() => Offset(second) != null);
+        Assert.Equal((1, 3), (Line(second), Offset(second)));
+    }
+
+    [Fact]
     public void HoveringABoxWithoutMarkerDrawsTheBarUnderTheMouse()
     {
         using var form = Open();
