@@ -547,6 +547,9 @@ namespace DorraBex
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
+            // The text is drawn scaled by the zoom, so the mouse is brought back to its unzoomed
+            // coordinates.
+            e = new MouseEventArgs(e.Button, e.Clicks, (int)(e.X / _zoomFactor), (int)(e.Y / _zoomFactor), e.Delta);
             PointF position = new PointF(0, 0);
             for (var i = 0; i < _lines.Length; i++)
             {
@@ -607,6 +610,9 @@ namespace DorraBex
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
+            // The text is drawn scaled by the zoom, so the mouse is brought back to its unzoomed
+            // coordinates.
+            e = new MouseEventArgs(e.Button, e.Clicks, (int)(e.X / _zoomFactor), (int)(e.Y / _zoomFactor), e.Delta);
             // lorsque le point d'insertion n'est pas pris en compte
             if(_caretOffset == null)
             {

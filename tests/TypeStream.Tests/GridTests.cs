@@ -33,6 +33,12 @@ public class GridTests
         Pump(() => second.Focused);
         Assert.Equal(other.Insert(3, "▪"), Lines(second)[0]);
         Assert.Equal((line + "Z", (int?)null), (Lines(first)[0], Offset(first)));
+
+        // In a zoomed box the click lands on the character drawn under it.
+        first.Zoom(2f);
+        var zoomed = At(first, 0, 5);
+        Call(first, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, zoomed.X * 2, zoomed.Y * 2, 0));
+        Assert.Equal((0, 5), (Line(first), Offset(first)));
     }
 
     [Fact]
