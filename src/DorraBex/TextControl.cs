@@ -539,6 +539,14 @@ namespace DorraBex
             // -1 means the click is not on this line.
             return -1;
         }
+        /// <summary>
+        /// The text is drawn scaled by the zoom, so the mouse is brought back to its unzoomed
+        /// coordinates before SearchInLine.
+        /// </summary>
+        protected MouseEventArgs Unzoom(MouseEventArgs e)
+        {
+            return new MouseEventArgs(e.Button, e.Clicks, (int)(e.X / _zoomFactor), (int)(e.Y / _zoomFactor), e.Delta);
+        }
         #endregion
         /// <summary>
         /// Gère l'action du clic souris
@@ -547,9 +555,7 @@ namespace DorraBex
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            // The text is drawn scaled by the zoom, so the mouse is brought back to its unzoomed
-            // coordinates.
-            e = new MouseEventArgs(e.Button, e.Clicks, (int)(e.X / _zoomFactor), (int)(e.Y / _zoomFactor), e.Delta);
+            e = Unzoom(e);
             PointF position = new PointF(0, 0);
             for (var i = 0; i < _lines.Length; i++)
             {
@@ -610,9 +616,7 @@ namespace DorraBex
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            // The text is drawn scaled by the zoom, so the mouse is brought back to its unzoomed
-            // coordinates.
-            e = new MouseEventArgs(e.Button, e.Clicks, (int)(e.X / _zoomFactor), (int)(e.Y / _zoomFactor), e.Delta);
+            e = Unzoom(e);
             // lorsque le point d'insertion n'est pas pris en compte
             if(_caretOffset == null)
             {

@@ -55,7 +55,7 @@ public class GridTests
 
         // The press goes through the display, which focuses the box before OnMouseDown; the
         // pointer then goes back over the window, where the keys of the other tests go.
-        var at = second.PointToScreen(new Point(At(second, 1, 3).X, At(second, 1, 3).Y));
+        var at = second.PointToScreen(At(second, 1, 3).Location);
         System.Diagnostics.Process.Start("xdotool", $"mousemove {at.X} {at.Y} click 1 mousemove restore").WaitForExit();
         Pump(() => Offset(second) != null);
         Assert.Equal((1, 3), (Line(second), Offset(second)));
