@@ -63,12 +63,14 @@ namespace TypeStream
             Keyboard keyboard = new Keyboard();
 
             // Each notch adds or subtracts 0.1 and the factor accumulates, e.g. three notches up
-            // from 1.0 give about 1.3. Text controls receive it through Zoom, and other children
-            // through Control.Scale.
+            // from 1.0 give about 1.3, and it goes no lower than 0.1. Text controls receive it
+            // through Zoom, and other children, which Control.Scale scales from their current
+            // size, the change from the previous factor.
             if (keyboard.CtrlKeyDown)
             {
+                float previousScaleFactor = _scaleFactor;
                 // update scale factor value
-                _scaleFactor += e.Delta > 0 ? 0.1f : -0.1f;
+                _scaleFactor = Math.Max(0.1f, _scaleFactor + (e.Delta > 0 ? 0.1f : -0.1f));
 
                 Debug.WriteLine("Scale factor : " + _scaleFactor.ToString());
 
@@ -84,7 +86,7 @@ namespace TypeStream
                     else
                     {
                         // Update the scale factor value
-                        childControl.Scale(new SizeF(_scaleFactor, _scaleFactor));
+                        childControl.Scale(new SizeF(_scaleFactor / previousScaleFactor, _scaleFactor / previousScaleFactor));
                     }
                 }
             }

@@ -107,6 +107,18 @@ public class ScrollTests : IDisposable
         }
         Assert.Equal(Bar.Enabled ? Math.Max(top, -(Grid.Height - PanelHeight)) : 0, Grid.Top);
         Assert.InRange(Bar.Value, 0, 100 - Bar.LargeChange);
+
+        // Ten notches more go no lower than 0.1.
+        Ctrl(true);
+        try
+        {
+            for (int i = 0; i < 10; i++) Wheel(-120);
+        }
+        finally
+        {
+            Ctrl(false);
+        }
+        Assert.All(Boxes(_form), box => Assert.Equal(0.1f, Get<float>(box, "_zoomFactor"), 3));
     }
 
     [Fact]
