@@ -105,7 +105,7 @@ namespace DorraBex
             _reader = reader;
 
             _brush = new SolidBrush(ForeColor);
-            _pen = Pens.Black;
+            _pen = new Pen(Color.Black);
 
 
             InitializeComponent();
@@ -749,7 +749,7 @@ namespace DorraBex
                     
                     // The style list gets one entry at the same index so it keeps the same length
                     // as the text.
-                    _styles[_caretLine] = _styles[_caretLine].Take(_caretOffset.Value).Concat(new[] { _insertionPointStyle }).Concat(_styles[_caretLine].Skip(_caretOffset.Value)).ToList();
+                    _styles[_caretLine] = _styles[_caretLine].Take(_caretOffset.Value).Concat(new[] { _defaultStyle }).Concat(_styles[_caretLine].Skip(_caretOffset.Value)).ToList();
                     _caretOffset = _caretOffset == null ? null : _caretOffset + 1;
                     System.Diagnostics.Debug.WriteLine("CaretOffset = " + _caretOffset.ToString());
                     _caret = null;

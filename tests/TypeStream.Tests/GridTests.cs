@@ -89,6 +89,7 @@ public class GridTests
 
         Type(box, "ab\b");
         Assert.Equal("a▪" + lines[0], Lines(box)[0]);
+        Assert.Same(Get<Style>(box, "_defaultStyle"), box.Styles[0][0]);
         Type(box, "\r");
         Assert.Equal(new[] { "a", "▪" + lines[0] }, Lines(box).Take(2));
         Assert.Equal((1, 0), (Line(box), Offset(box)));
@@ -104,6 +105,9 @@ public class GridTests
         Type(box, "\b");
         Assert.Equal(lines.ToArray(), Lines(box).Select(l => l.Replace("▪", "")).Select((l, i) => i == 0 ? l.Substring(1) : l).ToArray());
         Assert.Equal((0, 1), (Line(box), Offset(box)));
+
+        // The box releases what it draws with.
+        box.Dispose();
     }
 
     static byte[] Pixels(Bitmap bitmap)
