@@ -143,14 +143,15 @@ public partial class LinesControl : UserControl
     }
 
     /// <summary>
-    /// Unlike the grid view, the stored key is not cleared here, so it can reach a later box
-    /// entered without an arrow key.
+    /// As in the grid view, the stored key is passed on and cleared, so a later box entered by
+    /// mouse or Tab carries no stale key.
     /// </summary>
     private void TextEnterMethod(object? sender, EventArgs e)
     {
         if (sender is TextControl control)
         {
             control.LastPressedKey = _lastNavigationKey;
+            _lastNavigationKey = 0;
         }
     }
     /// <summary>
