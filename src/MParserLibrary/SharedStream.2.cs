@@ -88,7 +88,7 @@ namespace MParserLibrary
                 Interlocked.Read(ref _counter);
                 // Example: 4 unread, move 1, quantity 8 gives quantity 3.
                 if(_counter<move+quantity) quantity = (int)_counter - move;
-                if(quantity == 0) throw new EndOfStreamException();
+                if(quantity <= 0) throw new EndOfStreamException();
                 if(IsCanceled) throw new OperationCanceledException();
                 return false;
             }
@@ -240,13 +240,16 @@ namespace MParserLibrary
             // When fewer characters are unread than asked, the target becomes the difference
             // between them.
             countRead = aux<countRead ? countRead-aux : countRead;
+            // Reads move _position on and writes leave it, so the characters consumed are counted
+            // on it.
+            aux = Interlocked.Read(ref _position);
 
             // Loops until enough characters are consumed; with a timeout each wait can end early
             // but the loop continues.
             while(countRead > 0){
-                Interlocked.Read(ref _counter);
-                countRead -= (aux-_counter);
-                aux = _counter;
+                var position = Interlocked.Read(ref _position);
+                countRead -= (position-aux);
+                aux = position;
 
                 if(countRead > 0){
                     if(timeout == null) _eventRead.WaitOne(); else _eventRead.WaitOne(timeout.Value);

@@ -89,7 +89,7 @@ namespace MParserLibrary
                 Interlocked.Read(ref _counter);
                 // Example: 5 unread, move 2, quantity 10 gives quantity 3.
                 if(_counter<move+quantity) quantity = (int)_counter - move ;
-                if(quantity == 0) throw new EndOfStreamException();
+                if(quantity <= 0) throw new EndOfStreamException();
                 return false;
             }
         }
@@ -108,10 +108,10 @@ namespace MParserLibrary
             {
                 throw new OperationCanceledException();
             }
-            var tuple = _buffer.Skip(_reader).Take(quantity).ToArray();
-            // Trailing and leading default values are trimmed, so a window holding only defaults
-            // looks empty.
-            return Tuple.Create(_position,tuple.Trim(default(T)));
+            // Only written slots are taken, so unwritten ones never appear in the window, while
+            // written items equal to the default value, such as 0, stay.
+            var tuple = _buffer.Skip(_reader).Take(Math.Min(quantity,_writer-_reader)).ToArray();
+            return Tuple.Create(_position,tuple);
         }
 
         protected void Read(int move,int quantity)
@@ -239,13 +239,15 @@ namespace MParserLibrary
             // them.
             countRead = aux<countRead ? countRead-aux : countRead;
             var start = Environment.TickCount;
+            // Reads move _position on and writes leave it, so the items consumed are counted on it.
+            aux = Interlocked.Read(ref _position);
 
             // Loops until enough items are consumed; with a timeout it returns false once the time
             // runs out first.
             while(countRead > 0){
-                Interlocked.Read(ref _counter);
-                countRead -= (aux-_counter);
-                aux = _counter;
+                var position = Interlocked.Read(ref _position);
+                countRead -= (position-aux);
+                aux = position;
 
                 if(countRead > 0){
                     if(timeout == null) _eventRead.WaitOne();

@@ -66,10 +66,10 @@ namespace MParserLibrary
             Monitor.Exit(this);
             // An empty deflated result retries unless the stream is closed, which ends reading
             // with EndOfStreamException: a window past the writer is read again once written, and
-            // written elements that deflate to nothing are passed by moving forward again.
+            // the written elements of the window, which deflate to nothing, are passed.
             if(_tuple.Item2.Length == 0){
                 if(_isClosed) throw new EndOfStreamException();
-                Read(_reader<_writer ? d : 0);
+                Read(_reader<_writer ? Math.Min(_maxRead,_writer-_reader) : 0);
             }
         }
         public void Reset(int quantity=1)
@@ -82,7 +82,6 @@ namespace MParserLibrary
         {
             // Items whose MaximumLength is zero are ignored and do not wake the reader.
             if(s.MaximumLength > 0) {
-                _event.Set();
                 // The size is checked under the lock, since a read may compact the buffer meanwhile.
                 Monitor.Enter(this);
                 if(_writer+s.MaximumLength > _buffer.Length){
@@ -99,6 +98,8 @@ namespace MParserLibrary
                     _writer+=s.MaximumLength;
                     Monitor.Exit(this);
                 }
+                // The reader is woken once the elements and the writer index are in place.
+                _event.Set();
             }
         }
         

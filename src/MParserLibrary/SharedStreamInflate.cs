@@ -65,11 +65,11 @@ namespace MParserLibrary
             _tuple = Tuple.Create(_reader,array.Inflate<T,T2>());
             Monitor.Exit(this);
             // An empty inflated window means nothing useful was read yet: unless writing is
-            // finished, a window past the writer is read again once written, and written items
-            // that inflate to nothing are passed by moving forward again.
+            // finished, a window past the writer is read again once written, and the written
+            // items of the window, which inflate to nothing, are passed.
             if(_tuple.Item2.MaximumLength == 0){
                 if(_finishedWrite) throw new EndOfStreamException();
-                Read(_reader<_writer ? d : 0);
+                Read(_reader<_writer ? Math.Min(_maxRead,_writer-_reader) : 0);
             }
         }
         public void Reset(int d=1)
@@ -81,7 +81,6 @@ namespace MParserLibrary
         public void Write(T2[] s)
         {
             if(s.Length > 0){
-                _event.Set();
                 // The size is checked under the lock, since a read may compact the buffer meanwhile.
                 Monitor.Enter(this);
                 if(_writer+s.Length > _buffer.Length){
@@ -98,6 +97,8 @@ namespace MParserLibrary
                     _writer+=s.Length;
                     Monitor.Exit(this);
                 }
+                // The reader is woken once the items and the writer index are in place.
+                _event.Set();
             }
         }
     }

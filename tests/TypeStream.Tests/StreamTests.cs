@@ -43,12 +43,12 @@ public class StreamTests
         var stream = new SharedStream<int>(4, 1);
         var producer = Task.Run(() =>
         {
-            for (int i = 1; i <= 50; i++) stream.Write(i);
+            for (int i = 0; i < 50; i++) stream.Write(i);
             stream.FinalizeWrite();
             stream.WaitUntilRead(1);
         });
         var read = ReadToEnd(stream).Select(t => t.Item2.Single()).ToList();
-        Assert.Equal(Enumerable.Range(1, 50), read);
+        Assert.Equal(Enumerable.Range(0, 50), read);
         Assert.True(producer.Wait(5000));
     }
 
@@ -80,12 +80,13 @@ public class StreamTests
     {
         var stream = new SharedStream<int>(4, 1);
         for (int i = 1; i <= 10; i++) stream.Write(i);
-        stream.FinalizeWrite();
         stream.Reset(1);
         Assert.False(stream.WaitUntilRead(2, 200));
         var waiter = Task.Run(() => stream.WaitUntilRead(2));
         Thread.Sleep(150);
         stream.MoveForward(1, 1);
+        // A write during the wait is not a read.
+        stream.Write(11);
         Thread.Sleep(150);
         Assert.False(waiter.IsCompleted);
         stream.MoveForward(1, 1);
@@ -110,13 +111,14 @@ public class StreamTests
     {
         var stream = new SharedStream(4, 1);
         stream.Write("abcdefghij");
-        stream.FinalizeWrite();
         stream.Reset(1);
         var waiter = Task.Run(() => stream.WaitUntilRead(6));
         for (int i = 0; i < 6; i++)
         {
             Thread.Sleep(100);
             Assert.False(waiter.IsCompleted);
+            // A write during the wait is not a read.
+            if (i == 3) stream.Write("klmnop");
             stream.MoveForward(1, 1);
         }
         Assert.True(waiter.Wait(5000));
@@ -151,6 +153,8 @@ public class StreamTests
         var stream = new SharedStreamDeflate<char, Word>(4, 1);
         var producer = Task.Run(() =>
         {
+            // A first element that deflates to nothing is passed.
+            stream.Write(new Word { Text = "\0" });
             stream.Write(new Word { Text = "abc" });
             Thread.Sleep(200);
             stream.Write(new Word { Text = "de" });
@@ -160,6 +164,15 @@ public class StreamTests
         var reader = Task.Run(() => ReadToEnd(stream));
         Assert.True(reader.Wait(5000));
         Assert.Equal("abcde", string.Concat(reader.Result.SelectMany(t => t.Item2).Select(w => w.Text)));
+
+        // A reader waiting for the first element wakes on its write.
+        for (int i = 0; i < 50; i++)
+        {
+            var one = new SharedStreamDeflate<char, Word>(4, 1);
+            var waiting = Task.Run(() => one.Reset(1));
+            one.Write(new Word { Text = "a" });
+            Assert.True(waiting.Wait(1000));
+        }
     }
 
     [Fact]
@@ -175,5 +188,16 @@ public class StreamTests
         });
         var read = ReadToEnd(stream, 2).Select(t => t.Item2.Text);
         Assert.Equal(new[] { "ab", "cd", "e" }, read);
+
+        // A first item that inflates to nothing is passed, and the reader waits for the next one.
+        var second = new SharedStreamInflate<char, Word>(4, 2);
+        second.Write(new[] { new Word() });
+        var late = Task.Run(() =>
+        {
+            Thread.Sleep(200);
+            second.Write(new[] { new Word { Text = "f" } });
+            second.FinalizeWrite();
+        });
+        Assert.Equal(new[] { "f" }, ReadToEnd(second, 2).Select(t => t.Item2.Text));
     }
 }
