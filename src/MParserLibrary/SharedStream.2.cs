@@ -240,19 +240,21 @@ namespace MParserLibrary
             // When fewer characters are unread than asked, the target becomes the difference
             // between them.
             countRead = aux<countRead ? countRead-aux : countRead;
+            var start = Environment.TickCount;
             // Reads move _position on and writes leave it, so the characters consumed are counted
             // on it.
             aux = Interlocked.Read(ref _position);
 
-            // Loops until enough characters are consumed; with a timeout each wait can end early
-            // but the loop continues.
+            // Loops until enough characters are consumed; with a timeout it returns false once the
+            // time runs out first.
             while(countRead > 0){
                 var position = Interlocked.Read(ref _position);
                 countRead -= (position-aux);
                 aux = position;
 
                 if(countRead > 0){
-                    if(timeout == null) _eventRead.WaitOne(); else _eventRead.WaitOne(timeout.Value);
+                    if(timeout == null) _eventRead.WaitOne();
+                    else if(!_eventRead.WaitOne(Math.Max(0,timeout.Value-(Environment.TickCount-start)))) return false;
                 }
             }
             return true;    

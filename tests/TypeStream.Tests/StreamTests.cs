@@ -112,6 +112,9 @@ public class StreamTests
         var stream = new SharedStream(4, 1);
         stream.Write("abcdefghij");
         stream.Reset(1);
+        var timed = Task.Run(() => stream.WaitUntilRead(2, 200));
+        Assert.True(timed.Wait(5000));
+        Assert.False(timed.Result);
         var waiter = Task.Run(() => stream.WaitUntilRead(6));
         for (int i = 0; i < 6; i++)
         {
