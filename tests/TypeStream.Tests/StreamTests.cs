@@ -195,7 +195,7 @@ public class StreamTests
         // A first item that inflates to nothing is passed, and the reader waits for the next one.
         var second = new SharedStreamInflate<char, Word>(4, 2);
         second.Write(new[] { new Word() });
-        var late = Task.Run(() =>
+        Task.Run(() =>
         {
             Thread.Sleep(200);
             second.Write(new[] { new Word { Text = "f" } });
