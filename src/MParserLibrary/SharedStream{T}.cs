@@ -1,4 +1,3 @@
-using System.Reflection.PortableExecutable;
 using System.Threading;
 
 namespace MParserLibrary
