@@ -129,8 +129,7 @@ namespace MParserLibrary
         protected Tuple<long,long,string> ConstructCurrentTuple(int quantity = 1){
             var tuple = _buffer.Skip(_reader).Take(quantity).ToArray();
             // Null characters are trimmed, so unwritten array slots never appear in the text.
-            var tup = Tuple.Create(_linePosition,_columnPosition,new string(tuple).Trim('\0'));
-            return tup;
+            return Tuple.Create(_linePosition,_columnPosition,new string(tuple).Trim('\0'));
         }
         public void Read(int move,int quantity)
         {

@@ -43,7 +43,7 @@ namespace MParserLibrary
             _event.Set();
         }
 
-        public void Read(int d)
+        public void Read(int move)
         {
             // Unlike the inflating stream, this waits with no timeout, so a reader blocked here
             // returns only after a Write or Close sets the event.
@@ -60,7 +60,7 @@ namespace MParserLibrary
                 _writer -=_reader;
                 _reader=0;
             }
-            _reader+=d;
+            _reader+=move;
             var array = _buffer.Skip(_reader).Take(_maxRead).ToArray();
             _tuple = Tuple.Create(_reader,array.Deflate<T,T2>());
             Monitor.Exit(this);

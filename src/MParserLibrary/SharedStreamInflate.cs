@@ -40,7 +40,7 @@ namespace MParserLibrary
             _finishedWrite = true;
             _event.Set();
         }
-        public void Read(int d)
+        public void Read(int move)
         {
             // The wait times out every 400 ms so a reader notices FinalizeWrite even when no Set
             // reaches it; once writing is finished and nothing is unread, this throws.
@@ -60,7 +60,7 @@ namespace MParserLibrary
             }
             // The reader advances after the wait, so a move larger than the unread count can pass
             // the writer.
-            _reader+=d;
+            _reader+=move;
             var array = _buffer.Skip(_reader).Take(_maxRead).ToArray();
             _tuple = Tuple.Create(_reader,array.Inflate<T,T2>());
             Monitor.Exit(this);
@@ -72,7 +72,7 @@ namespace MParserLibrary
                 Read(_reader<_writer ? Math.Min(_maxRead,_writer-_reader) : 0);
             }
         }
-        public void Reset(int d=1)
+        public void Reset(int quantity=1)
         {
             _reader=0;
             Read(0);
