@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Serialization;
 
 namespace MParserLibrary
 {
@@ -29,7 +28,7 @@ namespace MParserLibrary
         /// Each value's JsonFormat is read through reflection, the same way as in the list type.
         /// </summary>
         [ElixirJsonFormat]
-        protected override object? JsonFormat => _value.ToDictionary(kv => kv.Key, kv => kv.Value.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Where(x => x.GetCustomAttribute(typeof(ElixirJsonFormatAttribute)) != null).ElementAt(0).GetValue(kv.Value));
+        protected override object? JsonFormat => _value.ToDictionary(kv => kv.Key, kv => kv.Value.GetType().GetProperties(BindingFlags.Instance | BindingFlags.NonPublic).Where(x => x.GetCustomAttribute(typeof(ElixirJsonFormatAttribute)) != null).ElementAt(0).GetValue(kv.Value));
         /// <summary>
         /// Current reads a new enumerator that has not moved, so it always gives the default pair.
         /// </summary>
@@ -112,12 +111,12 @@ namespace MParserLibrary
 
         public IEnumerator<KeyValuePair<string, ElixirDataType>> GetEnumerator()
         {
-            return (IEnumerator<KeyValuePair<string, ElixirDataType>>)_value.GetEnumerator();
+            return _value.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)_value.GetEnumerator();
+            return _value.GetEnumerator();
         }
 
         public static implicit operator Dictionary<string, ElixirDataType>(ElixirHashType data)

@@ -29,7 +29,7 @@ namespace MParserLibrary
         /// </summary>
         [ElixirJsonFormat]
         protected override object? JsonFormat => _value.Select(v =>
-            v.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Where(x => x.GetCustomAttribute(typeof(ElixirJsonFormatAttribute)) != null).ElementAt(0).GetValue(v)
+            v.GetType().GetProperties(BindingFlags.Instance | BindingFlags.NonPublic).Where(x => x.GetCustomAttribute(typeof(ElixirJsonFormatAttribute)) != null).ElementAt(0).GetValue(v)
         ).ToList();
 
         public ElixirDataType Current => throw new NotImplementedException();
@@ -137,12 +137,12 @@ namespace MParserLibrary
 
         public IEnumerator<ElixirDataType> GetEnumerator()
         {
-            return (IEnumerator<ElixirDataType>)_value.GetEnumerator();
+            return _value.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)_value.GetEnumerator();
+            return _value.GetEnumerator();
         }
     }
 }

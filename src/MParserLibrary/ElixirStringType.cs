@@ -68,7 +68,7 @@ namespace MParserLibrary
                     other.type == "hash" ||
                     other.type == "grammar"
                 )
-                return new ElixirStringType((string)(ElixirDataType)this + (string)other);
+                return new ElixirStringType((string)this + (string)other);
             else
                 throw new NotImplementedException();
         }
