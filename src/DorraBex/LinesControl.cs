@@ -22,8 +22,8 @@ public partial class LinesControl : UserControl
     private event EventHandler<System.Drawing.SizeF>? ScrollAdjustementEvent;
     private event EventHandler? SizeGrowEvent;
     private readonly System.Windows.Forms.Timer _timer;
-    private int _n;
-    private int _m;
+    private int _rowCount;
+    private int _boxesPerRow;
     private int _countControls;
     private float _maxHeight;
     private System.Drawing.PointF _position;
@@ -48,9 +48,9 @@ public partial class LinesControl : UserControl
         TabIndex = 0;
         _countControls = 0;
         InitializeComponent();
-        _m = 2;
+        _boxesPerRow = 2;
         // Three rows of two boxes, giving 3 × (2 + 1) = 9 events.
-        _n = 3;
+        _rowCount = 3;
         _reader = new(1 << 12, 1);
         Run();
         _lastNavigationKey = 0;
@@ -217,9 +217,9 @@ public partial class LinesControl : UserControl
     private Task Run()
     => Task.Run(() =>
     {
-        for (int i = 0; i < _n; i++)
+        for (int i = 0; i < _rowCount; i++)
         {
-            for (int j = 0; j < _m; j++)
+            for (int j = 0; j < _boxesPerRow; j++)
             {
                 _reader.Write(new(new()
                     {

@@ -36,11 +36,11 @@ namespace DorraBex
         private readonly char[] _chars;
 
         // la source de génération de nombres aléatoires
-        private System.Random _r;
-        // le nombre de lignes
-        private int _n;
+        private System.Random _random;
         // le nombre de caractères par ligne
-        private int _m;
+        private int _charactersPerLine;
+        // le nombre de lignes
+        private int _lineCount;
 
         // la zone à dessiner
         private System.Drawing.Rectangle _clipping;
@@ -124,11 +124,10 @@ namespace DorraBex
             }
             _chars = list.ToArray();
 
-            _r = new Random();
-            // _m is the line count, from 1 to MAXLINELENGTH inclusive; _n is the number of
-            // characters in each generated line.
-            _m = _r.Next(MAXLINELENGTH) + 1; // le nombre de lignes
-            _n = MAXLINELENGTH; // le nombre de caractères maximum par ligne
+            _random = new Random();
+            // The line count goes from 1 to MAXLINELENGTH inclusive.
+            _lineCount = _random.Next(MAXLINELENGTH) + 1; // le nombre de lignes
+            _charactersPerLine = MAXLINELENGTH; // le nombre de caractères maximum par ligne
             var(lines, styles) = CreateLines();
 
             // définition du texte de la fenêtre
@@ -222,7 +221,7 @@ namespace DorraBex
         protected Tuple<char, Style> CreateChar()
         {
             // retourne aléatoirement un des caractères de _chars (entre 32 et 127)
-            return Tuple.Create(_chars[_r.Next(_chars.Length)], _defaultStyle);
+            return Tuple.Create(_chars[_random.Next(_chars.Length)], _defaultStyle);
         }
         /// <summary>
         /// Génération aléatoire d'une ligne de texte
@@ -237,7 +236,7 @@ namespace DorraBex
             List<Style> list = new List<Style>();
             // Each character is paired with its style in the same step, so text and style list
             // come out the same length.
-            for (Int32 i = 0; i < _n; i++)
+            for (Int32 i = 0; i < _charactersPerLine; i++)
             {
                 Tuple<char, Style> item = CreateChar();
                 // un caractère aléatoire est généré dans _chars
@@ -258,7 +257,7 @@ namespace DorraBex
             // aucune propriété pour chaque ligne.
             List<Style>[] styles = Array.Empty<List<Style>>();
             // Pour tous les blocs de texte
-            for (Int32 i = 0; i < _m; i++)
+            for (Int32 i = 0; i < _lineCount; i++)
             {
                 Tuple<String, List<Style>> line = CreateOneLine();
                 // The arrays are rebuilt on every pass; there are at most MAXLINELENGTH lines.

@@ -21,8 +21,8 @@ public partial class VellarixControl : TableLayoutPanel
     /// </summary>
     private readonly SharedStream<ElixirHashType> _reader;
     private event EventHandler<System.Drawing.SizeF>? ScrollAdjustementEvent;
-    private int _n;
-    private int _m;
+    private int _rowCount;
+    private int _boxesPerRow;
     private int _countControls;
     private float _maxHeight;
     private float _totalWidth;
@@ -45,10 +45,10 @@ public partial class VellarixControl : TableLayoutPanel
         AutoSize = false;
         _countControls = 0;
         InitializeComponent();
-        // Grid size for the generated events: _n rows of _m text boxes, each row followed by one
+        // Grid size for the generated events: rows of text boxes, each row followed by one
         // "return" event, so 1 × (2 + 1) = 3 events.
-        _m = 2;
-        _n = 1;
+        _boxesPerRow = 2;
+        _rowCount = 1;
         _reader = new(1 << 12, 1);
         // Run is not awaited; the writer fills the stream in the background while the layout below
         // reads from it.
@@ -183,9 +183,9 @@ public partial class VellarixControl : TableLayoutPanel
     private Task Run()
         => Task.Run(() =>
         {
-            for (int i = 0; i < _n; i++)
+            for (int i = 0; i < _rowCount; i++)
             {
-                for (int j = 0; j < _m; j++)
+                for (int j = 0; j < _boxesPerRow; j++)
                 {
                     _reader.Write(new(new()
                     {
