@@ -71,14 +71,12 @@ namespace DorraBex
                     return new CharacterFont(20,characterSize.size);
                 }
                 SizeF size = new Size(0,0);
-                SizeF? aux;
                 float extraSpace = 0;
                 foreach (var item in s) {
                     CharacterFont characterSize = (CharacterFont) _sizeFont[item]!;
-                    aux = characterSize.size;
                     extraSpace+=characterSize.extraSpace;
-                    size.Height = Math.Max(size.Height,aux.Value.Height);
-                    size.Width += aux.Value.Width;
+                    size.Height = Math.Max(size.Height,characterSize.size.Height);
+                    size.Width += characterSize.size.Width;
                 }
 
                 // Widths add up, height is the tallest, and the extra spaces sum with 9 added.

@@ -118,7 +118,7 @@ namespace DorraBex
             List<char> list = new List<char>();
             // The printable ASCII range from space to '~', 95 characters. Since it contains no
             // '\n', splitting the joined Text gives back the generated lines unchanged.
-            for (Int32 c = (Int32)' '; c <= (Int32)'~'; c++)
+            for (Int32 c = ' '; c <= '~'; c++)
             {
                 list.Add((Char)c);
             }
@@ -400,8 +400,7 @@ namespace DorraBex
         /// <returns></returns>
         protected Rectangle ComputePartialLineSize(int lineIndex, int length)
         {
-            String line = _lines[lineIndex];
-            return ComputePartialLineSize(line[..length]);
+            return ComputePartialLineSize(_lines[lineIndex][..length]);
         }
         /// <summary>
         /// Obtient la plus petite zone d'affichage d'un fragment de la ligne
@@ -442,8 +441,7 @@ namespace DorraBex
         /// <param name="line">The line number</param>
         protected void ComputeNewLineSize(int line)
         {
-            var newSize = ComputeNewLineSize(line, _lines[line]);
-            _lengths[line] = newSize;
+            _lengths[line] = ComputeNewLineSize(line, _lines[line]);
         }
         /// <summary>
         /// Sizing
@@ -655,7 +653,7 @@ namespace DorraBex
                         _lines[_caretLine] = _lines[_caretLine].Substring(0, _caretOffset.Value - 1) + "▪" + _lines[_caretLine].Substring(_caretOffset.Value + 1);
                         _styles[_caretLine] = _styles[_caretLine].Take(_caretOffset.Value - 1).Concat(new[] { _insertionPointStyle }).Concat(_styles[_caretLine].Skip(_caretOffset.Value + 1)).ToList();
                         // mise en place du point d'insertion à la position suivante
-                        _caretOffset = _caretOffset == null ? null : _caretOffset - 1;
+                        _caretOffset--;
                         // mise à jour de la taille de la ligne où se trouve le point d'insion
                         ComputeNewSize();
 
@@ -749,7 +747,7 @@ namespace DorraBex
                     // The style list gets one entry at the same index so it keeps the same length
                     // as the text.
                     _styles[_caretLine] = _styles[_caretLine].Take(_caretOffset.Value).Concat(new[] { _defaultStyle }).Concat(_styles[_caretLine].Skip(_caretOffset.Value)).ToList();
-                    _caretOffset = _caretOffset == null ? null : _caretOffset + 1;
+                    _caretOffset++;
                     System.Diagnostics.Debug.WriteLine("CaretOffset = " + _caretOffset.ToString());
                     _caret = null;
 
@@ -868,7 +866,7 @@ namespace DorraBex
                     {
                         System.Diagnostics.Debug.WriteLine("Caretoffset = " + _caretOffset.ToString());
                         SuppressInsertionPoint();
-                        _caretOffset = _caretOffset == null ? null : _caretOffset - 1;
+                        _caretOffset--;
                         AddInsertionPoint();
                         System.Diagnostics.Debug.WriteLine("AddInsertionPoint : " + _caretOffset.ToString());
 
@@ -920,7 +918,7 @@ namespace DorraBex
                     if (_caretOffset < charCount - 1)
                     {
                         SuppressInsertionPoint();
-                        _caretOffset = _caretOffset == null ? null : _caretOffset + 1;
+                        _caretOffset++;
                         AddInsertionPoint();
                         
                         
@@ -1243,8 +1241,6 @@ namespace DorraBex
             _pen.Dispose();
 
             _styles.ToList().ForEach(x => x.ForEach(y => y.Dispose()));
-            
-            _caret = null;
 
             // All is used only to visit every entry; returning true means none are skipped.
             _imageCache.All(kv =>
