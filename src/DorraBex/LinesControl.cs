@@ -163,9 +163,8 @@ public partial class LinesControl : UserControl
         if (_positionsStack.Any())
         {
             var pos = _positionsStack.Pop();
-            System.Drawing.SizeF p = new(pos.X, pos.Y);
             _positionsStack.Clear();
-            ScrollAdjustementEvent?.Invoke(sender, p);
+            ScrollAdjustementEvent?.Invoke(sender, new(pos.X, pos.Y));
         }
     }
     /// <summary>

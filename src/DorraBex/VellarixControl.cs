@@ -174,10 +174,9 @@ public partial class VellarixControl : TableLayoutPanel
         if (_positionsStack.Any())
         {
             var pos = _positionsStack.Pop();
-            System.Drawing.SizeF p = new(pos.X, pos.Y);
             Debug.WriteLine("PositionsStack : " + pos.X.ToString() + "," + pos.Y.ToString());
             _positionsStack.Clear();
-            ScrollAdjustementEvent?.Invoke(sender, p);
+            ScrollAdjustementEvent?.Invoke(sender, new(pos.X, pos.Y));
         }
     }
     private Task Run()
