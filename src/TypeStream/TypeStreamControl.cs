@@ -78,7 +78,7 @@ namespace TypeStream
                 foreach (Control childControl in vellarixControl.Controls)
                 {
                     // check if the type is a KernPad specific control
-                    if (childControl as TextControl is TextControl textControl)
+                    if (childControl is TextControl textControl)
                     {
                         // update the scale factor value
                         textControl.Zoom(_scaleFactor);
@@ -171,9 +171,9 @@ namespace TypeStream
         /// </summary>
         private void ScrollAdjustementMethod(object? sender, SizeF e)
         {
-            _positionX = ((int)e.Width);
-            _positionY = ((int)e.Height);
-            _usingScrollBars.WhenCoordinatesChanged((int)(e.Width), (int)(e.Height));
+            _positionX = (int)e.Width;
+            _positionY = (int)e.Height;
+            _usingScrollBars.WhenCoordinatesChanged(_positionX, _positionY);
             // Paints invalidated areas now rather than waiting for the message loop.
             Update();
         }

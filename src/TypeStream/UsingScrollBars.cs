@@ -166,12 +166,9 @@ namespace TypeStream
         /// Scrolls an axis only when its bar is enabled and the typing position, in inner-control
         /// pixels, lies outside the visible span.
         /// </summary>
-        public void WhenCoordinatesChanged(int x, int y)
+        public void WhenCoordinatesChanged(int positionX, int positionY)
         {
-            Debug.WriteLine("WhenCoordinatesChanged :" + x.ToString() + "," + y.ToString());
-
-            var positionX = x;
-            var positionY = y;
+            Debug.WriteLine("WhenCoordinatesChanged :" + positionX.ToString() + "," + positionY.ToString());
 
             // Left edge of the current view in inner-control pixels.
             var viewPointX = UsingScrollBarsConverter.ConvertFromValue(PanelContent.Width, InnerControl.Width, _hScrollBar.Value, _hScrollBar.LargeChange);
@@ -198,7 +195,7 @@ namespace TypeStream
                     // and panel 500 cap it at 500.
                     if (valueToConvert > (InnerControl.Width - PanelContent.Width))
                     {
-                        valueToConvert = UsingScrollBarsConverter.ConvertFromValue(PanelContent.Width, InnerControl.Width, 100 - _hScrollBar.LargeChange, _hScrollBar.LargeChange);
+                        valueToConvert = UsingScrollBarsConverter.ConvertFromValue(PanelContent.Width, InnerControl.Width, _hScrollBar.Maximum - _hScrollBar.LargeChange, _hScrollBar.LargeChange);
                     }
                 }
 
@@ -219,19 +216,19 @@ namespace TypeStream
                 _innerControl.Left = position;
             }
 
-            // The same variable now holds the top of the view for the vertical axis.
-            viewPointX = UsingScrollBarsConverter.ConvertFromValue(PanelContent.Height, InnerControl.Height, _vScrollBar.Value, _vScrollBar.LargeChange);
+            // Top edge of the current view in inner-control pixels.
+            var viewPointY = UsingScrollBarsConverter.ConvertFromValue(PanelContent.Height, InnerControl.Height, _vScrollBar.Value, _vScrollBar.LargeChange);
 
-            Debug.WriteLine("Evaluate position : " + (positionY - viewPointX).ToString() + ", ViewPoint : " + viewPointX.ToString() + ", Top : " + _innerControl.Top.ToString());
+            Debug.WriteLine("Evaluate position : " + (positionY - viewPointY).ToString() + ", ViewPoint : " + viewPointY.ToString() + ", Top : " + _innerControl.Top.ToString());
 
-            if (UsingScrollBarsConverter.VerifyIfNotViewed(InnerControl.Height, PanelContent.Height, viewPointX, positionY) && _vScrollBar.Enabled)
+            if (UsingScrollBarsConverter.VerifyIfNotViewed(InnerControl.Height, PanelContent.Height, viewPointY, positionY) && _vScrollBar.Enabled)
             {
                 Debug.WriteLine("VScrollBar Value : " + _vScrollBar.Value.ToString());
 
                 int valueToConvert;
 
                 // Moving up: the position becomes the new view top.
-                if (positionY < viewPointX)
+                if (positionY < viewPointY)
                 {
                     valueToConvert = positionY;
                 }
@@ -243,7 +240,7 @@ namespace TypeStream
                     // axis.
                     if (valueToConvert > (InnerControl.Height - PanelContent.Height))
                     {
-                        valueToConvert = UsingScrollBarsConverter.ConvertFromValue(PanelContent.Height, InnerControl.Height, 100 - _vScrollBar.LargeChange, _vScrollBar.LargeChange);
+                        valueToConvert = UsingScrollBarsConverter.ConvertFromValue(PanelContent.Height, InnerControl.Height, _vScrollBar.Maximum - _vScrollBar.LargeChange, _vScrollBar.LargeChange);
                     }
                 }
 
@@ -368,16 +365,16 @@ namespace TypeStream
         /// </summary>
         public static void WhenThePanelControlSizeChanged(Control panel, Control innerControl, HScrollBar hScrollBar, VScrollBar vScrollBar, Padding? innerControlPadding = default)
         {
-            var horizontalProportionvalue =
+            var horizontalProportionValue =
                 (float) GetInnerControlEffectiveSize(innerControl, panel, vScrollBar, hScrollBar).Width /
                 GetPanelContentEffectiveSize(panel, vScrollBar, hScrollBar).Width;
 
 
-            if (horizontalProportionvalue >= 1.0f)
+            if (horizontalProportionValue >= 1.0f)
             {
                 hScrollBar.Enabled = true;
 
-                SetHScrollBarSmallAndLargeChange(horizontalProportionvalue, hScrollBar);
+                SetHScrollBarSmallAndLargeChange(horizontalProportionValue, hScrollBar);
 
                 hScrollBar.Value = 0;
                 innerControl.Left = 0;
@@ -401,15 +398,15 @@ namespace TypeStream
 
 
 
-            var verticalProportionvalue =
+            var verticalProportionValue =
                 (float) GetInnerControlEffectiveSize(innerControl, panel, vScrollBar, hScrollBar).Height /
                 GetPanelContentEffectiveSize(panel, vScrollBar, hScrollBar).Height;
 
-            if (verticalProportionvalue >= 1.0f)
+            if (verticalProportionValue >= 1.0f)
             {
                 vScrollBar.Enabled = true;
 
-                SetVScrollBarSmallAndLargeChange(verticalProportionvalue, vScrollBar);
+                SetVScrollBarSmallAndLargeChange(verticalProportionValue, vScrollBar);
 
                 vScrollBar.Value = 0;
                 innerControl.Top = 0;

@@ -14,7 +14,7 @@ internal static class UsingScrollBarsConverter
     public static int ConvertFromValue(int panelContent, int innerControl, int newValue, int LargeChange)
     {
         // pX / pY = innerControlX - panelContextX / innerControlY - panelContentY
-        var value = (float)(newValue * (innerControl - panelContent)) / (float)(100 - LargeChange);
+        var value = (float)(newValue * (innerControl - panelContent)) / (100 - LargeChange);
 
         // Example: panel 500, inner 1000, LargeChange 20, value 40 gives 40 * 500 / 80 = 250 px.
         return (int)value;
