@@ -10,7 +10,7 @@ namespace DorraBex
     public class CharacterFontBuilder
     {
         private Font _font;
-        private int _font_height;
+        private int _fontHeight;
         private Hashtable _sizeFont;
 
         public CharacterFontBuilder (Font font)
@@ -47,14 +47,14 @@ namespace DorraBex
             else
                 _sizeFont.Add((char)i,new CharacterFont(extraSpace,size));
             // Tracks the tallest character measured since the last initialization.
-            _font_height=Math.Max(size.Height,_font_height);
+            _fontHeight=Math.Max(size.Height,_fontHeight);
         }
         /// <summary>
         /// Only characters 0 to 255 and 9642 are cached; any other character makes CalculateSize
         /// throw.
         /// </summary>
         public void InitializeSizeFont(){
-            _font_height=0;
+            _fontHeight=0;
             for (int i = 0; i < 256; i++)
             {
                 ComputeSize(i);
