@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace MParserLibrary;
 
@@ -49,6 +50,31 @@ public static class ExtensionSharedStream
         {
             buffer[j] = elements[i];
         }
+    }
+
+    /// <summary>
+    /// WaitUntilRead of both shared streams: waits until position has moved on by countRead.
+    /// Reads move the position on and writes leave it, so only what is consumed counts; with a
+    /// timeout it returns false once the time runs out first.
+    /// </summary>
+    internal static bool WaitUntilPositionMoves(ref long position, AutoResetEvent eventRead, long countRead, int? timeout)
+    {
+        var start = Environment.TickCount;
+        var aux = Interlocked.Read(ref position);
+
+        while (countRead > 0)
+        {
+            var current = Interlocked.Read(ref position);
+            countRead -= (current - aux);
+            aux = current;
+
+            if (countRead > 0)
+            {
+                if (timeout == null) eventRead.WaitOne();
+                else if (!eventRead.WaitOne(Math.Max(0, timeout.Value - (Environment.TickCount - start)))) return false;
+            }
+        }
+        return true;
     }
 
     /// <summary>

@@ -237,23 +237,7 @@ namespace MParserLibrary
             // When fewer items are unread than asked, the target becomes the difference between
             // them.
             countRead = aux<countRead ? countRead-aux : countRead;
-            var start = Environment.TickCount;
-            // Reads move _position on and writes leave it, so the items consumed are counted on it.
-            aux = Interlocked.Read(ref _position);
-
-            // Loops until enough items are consumed; with a timeout it returns false once the time
-            // runs out first.
-            while(countRead > 0){
-                var position = Interlocked.Read(ref _position);
-                countRead -= (position-aux);
-                aux = position;
-
-                if(countRead > 0){
-                    if(timeout == null) _eventRead.WaitOne();
-                    else if(!_eventRead.WaitOne(Math.Max(0,timeout.Value-(Environment.TickCount-start)))) return false;
-                }
-            }
-            return true;
+            return ExtensionSharedStream.WaitUntilPositionMoves(ref _position, _eventRead, countRead, timeout);
         }
 
         /// <summary>
